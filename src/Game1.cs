@@ -214,7 +214,7 @@ namespace Tetris_n_Slash
                     scores.Sort();
                     scores.Reverse();
 
-                    FileStream fichiertexte = new FileStream(Content.RootDirectory + "\\scores.txt", FileMode.Create);
+                    FileStream fichiertexte = new FileStream(Content.RootDirectory + "/scores.txt", FileMode.Create);
                     StreamWriter writer = new StreamWriter(fichiertexte);
                     for (int i = 0; i < scores.Count; i++)
                     {

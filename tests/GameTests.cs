@@ -49,6 +49,30 @@ namespace Tetris_n_Slash.Tests
         }
 
         [Fact]
+        public void GameOverSavesTheScoreAndTheNextStartListsIt()
+        {
+            File.WriteAllLines(ScoresFile, new[] { "300", "-100" });
+
+            using (TestGame game = new TestGame())
+            {
+                game.Play();
+                game.Grille.Points = 200;
+                // at most two flat I pieces fit side by side in ten columns: the third finds its cells taken
+                for (int i = 0; i < 3; i++)
+                {
+                    game.Grille.newTetramino(Tetra.I1(), game.Content);
+                }
+                Assert.True(game.Grille.GameOver);
+                game.Step();
+            }
+
+            using (TestGame next = new TestGame())
+            {
+                Assert.Equal(new[] { 300, 200, -100 }, next.Scores);
+            }
+        }
+
+        [Fact]
         public void EscapeQuits()
         {
             using (TestGame game = new TestGame())
