@@ -36,6 +36,11 @@ namespace Tetris_n_Slash.Tests
             Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(ms)));
         }
 
+        public void Wait(int ms)
+        {
+            StepUntil(() => false, ms);
+        }
+
         public bool StepUntil(Func<bool> done, int maxMs)
         {
             for (int t = 0; t < maxMs && !done(); t += 16)
