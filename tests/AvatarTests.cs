@@ -83,7 +83,7 @@ namespace Tetris_n_Slash.Tests
             return game;
         }
 
-        // holds the key for one frame, then lets the action run out
+        // holds the key for two frames, then lets the action run out
         static void Tap(TestGame game, Keys key)
         {
             TestGame.Press(key);
