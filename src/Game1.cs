@@ -264,7 +264,7 @@ namespace Tetris_n_Slash
                 spriteBatch.DrawString(fontBig, grille.Points.ToString(), new Vector2(gameOverPopUp.X + 150 - fontBig.MeasureString(grille.Points.ToString()).X / 2f, gameOverPopUp.Y + 80), Color.Black);
 
                 spriteBatch.DrawString(fontBig, "Level:", new Vector2(gameOverPopUp.X + 10, gameOverPopUp.Y + 130), Color.Black);
-                spriteBatch.DrawString(fontBig, ((int)grille.Level).ToString(), new Vector2(gameOverPopUp.X + 150 - fontBig.MeasureString(grille.Level.ToString()).X / 2f, gameOverPopUp.Y + 130), Color.Black);
+                spriteBatch.DrawString(fontBig, ((int)grille.Level).ToString(), new Vector2(gameOverPopUp.X + 150 - fontBig.MeasureString(((int)grille.Level).ToString()).X / 2f, gameOverPopUp.Y + 130), Color.Black);
 
             }
 

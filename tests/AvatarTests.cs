@@ -156,6 +156,20 @@ namespace Tetris_n_Slash.Tests
                 Tap(game, Keys.J);
                 game.Wait(600);
                 Assert.Equal(new[] { 8, 9, 8, 9 }, atTheEdge.Select(b => b.XGrille));
+
+                // a later push does not hold back a falling block over a cell that the first push left
+                game.Place(new Point(5, 19));
+                game.Avatar.Position = new Vector2(4 * 33 + 3, TestGame.Floor);
+                TestGame.Press(Keys.J);
+                Assert.True(game.StepUntil(() => game.Grille.PushedHorizontalMove, 1000));
+                game.Grille.TetraEnCours.ForEach(b => b.Detruire());
+                Block falling = game.Place(new Point(1, 18))[0];
+                game.Grille.Agregats.Remove(falling.Agregat);
+                game.Grille.TetraEnCours.Clear();
+                game.Grille.TetraEnCours.Add(falling);
+                TestGame.Press(Keys.Space);
+                Assert.True(game.StepUntil(() => falling.YGrille == 19, 400));
+                Assert.True(game.Grille.PushedHorizontalMove);
             }
         }
 

@@ -181,6 +181,7 @@ namespace Tetris_n_Slash
 
         public void getPlusBasNiveau()
         {
+            _plusBasNiveau = 0;
             foreach(Block block in _blocks)
             {
                 if (block.YGrille>this._plusBasNiveau)

@@ -377,10 +377,10 @@ namespace Tetris_n_Slash
                 }
                 else
                 {
+                    float deplacementX = Position.X - PositionPortal.X;
                     Position = new Vector2(hitBoxHero.X, hitBoxHero.Y + hitBoxHero.Height); // Je classe ma position dans une Grille.Position VALABLE
                     if (_isInPortal)
                     {
-                        float deplacementX = Position.X - PositionPortal.X;
                         PositionPortal = new Vector2(Position.X - deplacementX, hitBoxHero.Y + hitBoxHero.Height);
                     }
                 }

@@ -130,7 +130,7 @@ namespace Tetris_n_Slash
                         this.Etat = Etat.ComboEpeeAir();
                     }
                 }
-                if (_keyboardState.IsKeyDown(Keys.O))
+                if (keyboardState.IsKeyDown(Keys.O))
                 {
                     if (this.Etat.Nom == "STANCE" || this.Etat.Nom == "RUN")
                     {

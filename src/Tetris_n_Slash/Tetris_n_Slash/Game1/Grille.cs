@@ -383,6 +383,7 @@ namespace Tetris_n_Slash
 
             _moveLeft.Clear();
             _moveRight.Clear();
+            _pushedCells.Clear();
             RefreshGrid();
         }
 
@@ -779,7 +780,7 @@ namespace Tetris_n_Slash
 
                     foreach (Point p in _moveLeft)
                     {
-                        if (_pushedCells.Count != 0 && _pushedCells[_pushedCells.Count - 1] != p)
+                        if (_pushedCells.Count == 0 || _pushedCells[_pushedCells.Count - 1] != p)
                         {
                             _pushedCells.Add(p);
                         }
@@ -789,7 +790,7 @@ namespace Tetris_n_Slash
 
                     foreach (Point p in _moveRight)
                     {
-                        if (_pushedCells.Count != 0 && _pushedCells[_pushedCells.Count - 1] != p)
+                        if (_pushedCells.Count == 0 || _pushedCells[_pushedCells.Count - 1] != p)
                         {
                             _pushedCells.Add(p);
                         }
