@@ -31,27 +31,27 @@ namespace Tetris_n_Slash
         {
             if (this.Direction.X >= 0)
             {
-                spriteBatch.Draw(Texture, new Rectangle((int)Position.X + (int)(this.Etat.DiffPosX[NumSprite] * this.CoeffDraw), (int)Position.Y + (int)((this.Etat.DiffPosY[NumSprite] - this.Etat.TailleY) * this.CoeffDraw + Grille.YStartShift), this.Width, this.Height), new Rectangle?(new Rectangle(this.Etat.PosX[NumSprite], this.Etat.PosY, this.Etat.TailleX[NumSprite], this.Etat.TailleY)), Color.White);
+                spriteBatch.Draw(Texture, new Rectangle((int)Position.X + (int)(this.Etat.DiffPosX[NumSprite] * this.CoeffDraw), (int)Position.Y + (int)((this.Etat.DiffPosY[NumSprite] - this.Etat.TailleY) * this.CoeffDraw + Grille.YStartShift), this.Width, this.Height), new Rectangle(this.Etat.PosX[NumSprite], this.Etat.PosY, this.Etat.TailleX[NumSprite], this.Etat.TailleY), Color.White);
                 if (Position.X < 0)
                 {
-                    spriteBatch.Draw(Texture, new Rectangle((int)(Grille.NbCols * Grille.Nbpx + Position.X) + (int)(this.Etat.DiffPosX[NumSprite] * this.CoeffDraw), (int)Position.Y + (int)((this.Etat.DiffPosY[NumSprite] - this.Etat.TailleY) * this.CoeffDraw + Grille.YStartShift), this.Width, this.Height), new Rectangle?(new Rectangle(this.Etat.PosX[NumSprite], this.Etat.PosY, this.Etat.TailleX[NumSprite], this.Etat.TailleY)), Color.White);
+                    spriteBatch.Draw(Texture, new Rectangle((int)(Grille.NbCols * Grille.Nbpx + Position.X) + (int)(this.Etat.DiffPosX[NumSprite] * this.CoeffDraw), (int)Position.Y + (int)((this.Etat.DiffPosY[NumSprite] - this.Etat.TailleY) * this.CoeffDraw + Grille.YStartShift), this.Width, this.Height), new Rectangle(this.Etat.PosX[NumSprite], this.Etat.PosY, this.Etat.TailleX[NumSprite], this.Etat.TailleY), Color.White);
                 }
                 else if (Position.X + Width > Grille.NbCols * Grille.Nbpx)
                 {
-                    spriteBatch.Draw(Texture, new Rectangle((int)(Position.X - Grille.NbCols * Grille.Nbpx) + (int)(this.Etat.DiffPosX[NumSprite] * this.CoeffDraw), (int)Position.Y + (int)((this.Etat.DiffPosY[NumSprite] - this.Etat.TailleY) * this.CoeffDraw + Grille.YStartShift), this.Width, this.Height), new Rectangle?(new Rectangle(this.Etat.PosX[NumSprite], this.Etat.PosY, this.Etat.TailleX[NumSprite], this.Etat.TailleY)), Color.White);
+                    spriteBatch.Draw(Texture, new Rectangle((int)(Position.X - Grille.NbCols * Grille.Nbpx) + (int)(this.Etat.DiffPosX[NumSprite] * this.CoeffDraw), (int)Position.Y + (int)((this.Etat.DiffPosY[NumSprite] - this.Etat.TailleY) * this.CoeffDraw + Grille.YStartShift), this.Width, this.Height), new Rectangle(this.Etat.PosX[NumSprite], this.Etat.PosY, this.Etat.TailleX[NumSprite], this.Etat.TailleY), Color.White);
                 }
             }
             else
             {
                 int differenceGauche = (int)(Etat.Stance().TailleX[0] * this.CoeffDraw);
-                spriteBatch.Draw(Texture, new Rectangle((int)Position.X - Width + differenceGauche + (int)(this.Etat.DiffPosX[NumSprite] * this.CoeffDraw), (int)Position.Y + (int)((this.Etat.DiffPosY[NumSprite] - this.Etat.TailleY) * this.CoeffDraw + Grille.YStartShift), this.Width, this.Height), new Rectangle?(new Rectangle(this.Etat.PosX[NumSprite], this.Etat.PosY, this.Etat.TailleX[NumSprite], this.Etat.TailleY)), Color.White, 0, Vector2.Zero, SpriteEffects.FlipHorizontally, 0);
+                spriteBatch.Draw(Texture, new Rectangle((int)Position.X - Width + differenceGauche + (int)(this.Etat.DiffPosX[NumSprite] * this.CoeffDraw), (int)Position.Y + (int)((this.Etat.DiffPosY[NumSprite] - this.Etat.TailleY) * this.CoeffDraw + Grille.YStartShift), this.Width, this.Height), new Rectangle(this.Etat.PosX[NumSprite], this.Etat.PosY, this.Etat.TailleX[NumSprite], this.Etat.TailleY), Color.White, 0, Vector2.Zero, SpriteEffects.FlipHorizontally, 0);
                 if (Position.X < 0)
                 {
-                    spriteBatch.Draw(Texture, new Rectangle((int)(Grille.NbCols * Grille.Nbpx + Position.X) - Width + differenceGauche + (int)(this.Etat.DiffPosX[NumSprite] * this.CoeffDraw), (int)Position.Y + (int)((this.Etat.DiffPosY[NumSprite] - this.Etat.TailleY) * this.CoeffDraw + Grille.YStartShift), this.Width, this.Height), new Rectangle?(new Rectangle(this.Etat.PosX[NumSprite], this.Etat.PosY, this.Etat.TailleX[NumSprite], this.Etat.TailleY)), Color.White, 0, Vector2.Zero, SpriteEffects.FlipHorizontally, 0);
+                    spriteBatch.Draw(Texture, new Rectangle((int)(Grille.NbCols * Grille.Nbpx + Position.X) - Width + differenceGauche + (int)(this.Etat.DiffPosX[NumSprite] * this.CoeffDraw), (int)Position.Y + (int)((this.Etat.DiffPosY[NumSprite] - this.Etat.TailleY) * this.CoeffDraw + Grille.YStartShift), this.Width, this.Height), new Rectangle(this.Etat.PosX[NumSprite], this.Etat.PosY, this.Etat.TailleX[NumSprite], this.Etat.TailleY), Color.White, 0, Vector2.Zero, SpriteEffects.FlipHorizontally, 0);
                 }
                 else if (Position.X + Width > Grille.NbCols * Grille.Nbpx)
                 {
-                    spriteBatch.Draw(Texture, new Rectangle((int)(Position.X - Grille.NbCols * Grille.Nbpx) - Width + differenceGauche + (int)(this.Etat.DiffPosX[NumSprite] * this.CoeffDraw), (int)Position.Y + (int)((this.Etat.DiffPosY[NumSprite] - this.Etat.TailleY) * this.CoeffDraw + Grille.YStartShift), this.Width, this.Height), new Rectangle?(new Rectangle(this.Etat.PosX[NumSprite], this.Etat.PosY, this.Etat.TailleX[NumSprite], this.Etat.TailleY)), Color.White, 0, Vector2.Zero, SpriteEffects.FlipHorizontally, 0);
+                    spriteBatch.Draw(Texture, new Rectangle((int)(Position.X - Grille.NbCols * Grille.Nbpx) - Width + differenceGauche + (int)(this.Etat.DiffPosX[NumSprite] * this.CoeffDraw), (int)Position.Y + (int)((this.Etat.DiffPosY[NumSprite] - this.Etat.TailleY) * this.CoeffDraw + Grille.YStartShift), this.Width, this.Height), new Rectangle(this.Etat.PosX[NumSprite], this.Etat.PosY, this.Etat.TailleX[NumSprite], this.Etat.TailleY), Color.White, 0, Vector2.Zero, SpriteEffects.FlipHorizontally, 0);
                 }
             }
             base.Draw(spriteBatch, gameTime);
@@ -222,7 +222,7 @@ namespace Tetris_n_Slash
                 Speed = new Vector2(Speed.X / 1.05f, Speed.Y * 1.015f);
                 if (Speed.Y > 0.2)
                 {
-                    Speed = new Vector2(Speed.X, (0.2f));
+                    Speed = new Vector2(Speed.X, 0.2f);
                 }
             }
 
@@ -441,7 +441,7 @@ namespace Tetris_n_Slash
             {
                 if (NumSprite == 1)
                 {
-                    _hitBoxAttack = new Rectangle((int)(Position.X + Width / 2), (int)(Position.Y - 0.7 * Height), Width / 2, (int)Height / 4);
+                    _hitBoxAttack = new Rectangle((int)(Position.X + Width / 2), (int)(Position.Y - 0.7 * Height), Width / 2, Height / 4);
                 }
                 else if (NumSprite >= this.Etat.PosX.Length)
                 {

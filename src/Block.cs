@@ -71,8 +71,7 @@ namespace Tetris_n_Slash
         #region Clone method
         public Object Clone()
         {
-            Block clone = (Block)this.MemberwiseClone();
-            return clone;
+            return this.MemberwiseClone();
         }
         #endregion
 

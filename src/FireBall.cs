@@ -56,13 +56,12 @@ namespace Tetris_n_Slash
             } else {
             
                 int col = (int)(Position.X / Grille.Nbpx);
-                int minLine = (int)Math.Ceiling((double)(Position.Y / Grille.Nbpx)) - 1;
-                int maxLine = (int)Math.Ceiling((double)((Position.Y - Height) / Grille.Nbpx));
-                int col2 = col;
+                int minLine = (int)Math.Ceiling(Position.Y / Grille.Nbpx) - 1;
+                int maxLine = (int)Math.Ceiling((Position.Y - Height) / Grille.Nbpx);
                                 
                 for (int line = maxLine; line <= minLine; line++)
                 {
-                    if (col2 >= 0 && col2 < Grille.NbCols &&
+                    if (col >= 0 && col < Grille.NbCols &&
                     line >= 0 && line < Grille.NbLignes && 
                     Grille.Instance.Tableau[col, line] != null &&
                     !blocksToDelete.Contains(Grille.Instance.Tableau[col, line]))

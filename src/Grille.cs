@@ -118,10 +118,10 @@ namespace Tetris_n_Slash
             int coordX = r.Next(_nbCols - tetra.NbCols + 1);
             Vector2 movement = new Vector2(coordX, 0);
             Agregat agregat  = new Agregat(tetra.Nom);
-            Block block1 = new Block(((Vector2)(movement + tetra.Block1)) * _nbpx, tetra, _nbpx, _nbpx, agregat);
-            Block block2 = new Block(((Vector2)(movement + tetra.Block2)) * _nbpx, tetra, _nbpx, _nbpx, agregat);
-            Block block3 = new Block(((Vector2)(movement + tetra.Block3)) * _nbpx, tetra, _nbpx, _nbpx, agregat);
-            Block block4 = new Block(((Vector2)(movement + tetra.Block4)) * _nbpx, tetra, _nbpx, _nbpx, agregat);
+            Block block1 = new Block((movement + tetra.Block1) * _nbpx, tetra, _nbpx, _nbpx, agregat);
+            Block block2 = new Block((movement + tetra.Block2) * _nbpx, tetra, _nbpx, _nbpx, agregat);
+            Block block3 = new Block((movement + tetra.Block3) * _nbpx, tetra, _nbpx, _nbpx, agregat);
+            Block block4 = new Block((movement + tetra.Block4) * _nbpx, tetra, _nbpx, _nbpx, agregat);
             agregat.Add(block1);
             agregat.Add(block2);
             agregat.Add(block3);
@@ -240,7 +240,7 @@ namespace Tetris_n_Slash
                         resetTetraEnCours();
                     }
 
-                    _tetrominoSpeed = _tetrominoBaseSpeed * ((_level / (float)3) + 1);
+                    _tetrominoSpeed = _tetrominoBaseSpeed * ((_level / 3f) + 1);
 
                     if(tetroSpeedUp)
                     {
@@ -588,7 +588,7 @@ namespace Tetris_n_Slash
                 {
                     if (_grille[x, y] != null)
                     {
-                        _grille[x, y].Speed = new Vector2(0, 0.1f); ;
+                        _grille[x, y].Speed = new Vector2(0, 0.1f);
                     }
                 }
             }

@@ -336,7 +336,7 @@ namespace Tetris_n_Slash
                             }
                             else
                             {
-                                Etat = Tetris_n_Slash.Etat.JumpDown();
+                                Etat = Etat.JumpDown();
                                 Speed = Grille.Instance.Tableau[col, etage].Speed;
                             }
                         }
@@ -358,7 +358,7 @@ namespace Tetris_n_Slash
                                 else
                                 {
                                     hitBoxHero.Y = hitBoxBloc.Y - hitBoxHero.Height; // J'affecte le Héro au dessus Y de la Brique en "Bas"
-                                    Etat = Tetris_n_Slash.Etat.Stance();
+                                    Etat = Etat.Stance();
                                 }
                             }
                         }
@@ -441,7 +441,7 @@ namespace Tetris_n_Slash
             if (((int)Position.Y)/Grille.Nbpx >= Grille.NbLignes) // Sortie de grille, je me le met à la sortie d la grille
             {
                 Position = new Vector2(Position.X, Grille.NbLignes * Grille.Nbpx - 0.1f);
-                Etat = Tetris_n_Slash.Etat.Stance(); 
+                Etat = Etat.Stance(); 
             }
         }
         #endregion

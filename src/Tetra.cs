@@ -43,29 +43,25 @@ namespace Tetris_n_Slash
         {
             System.Random random = new System.Random();
 
-            int i = random.Next(7);
-            switch (i)
+            switch (random.Next(7))
             {
                 case 0: return Tetra.O();
                 case 1:
-                    int i1 = random.Next(2);
-                    switch (i1)
+                    switch (random.Next(2))
                     {
                         case 0: return Tetra.I0();
                         case 1: return Tetra.I1();
                     }
                     break;
                 case 2:
-                    int i2 = random.Next(2);
-                    switch (i2)
+                    switch (random.Next(2))
                     {
                         case 0: return Tetra.S0();
                         case 1: return Tetra.S1();
                     }
                     break;
                 case 3:
-                    int i3 = random.Next(4);
-                    switch (i3)
+                    switch (random.Next(4))
                     {
                         case 0: return Tetra.J0();
                         case 1: return Tetra.J1();
@@ -74,8 +70,7 @@ namespace Tetris_n_Slash
                     }
                     break;
                 case 4:
-                    int i4 = random.Next(4);
-                    switch (i4)
+                    switch (random.Next(4))
                     {
                         case 0: return Tetra.L0();
                         case 1: return Tetra.L1();
@@ -84,8 +79,7 @@ namespace Tetris_n_Slash
                     }
                     break;
                 case 5:
-                    int i5 = random.Next(4);
-                    switch (i5)
+                    switch (random.Next(4))
                     {
                         case 0: return Tetra.T0();
                         case 1: return Tetra.T1();
@@ -94,8 +88,7 @@ namespace Tetris_n_Slash
                     }
                     break;
                 case 6:
-                    int i6 = random.Next(2);
-                    switch (i6)
+                    switch (random.Next(2))
                     {
                         case 0: return Tetra.Z0();
                         case 1: return Tetra.Z1();
