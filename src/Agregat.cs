@@ -127,7 +127,7 @@ namespace Tetris_n_Slash
 
         bool getChainBlocks(Block b, List<Block> listB, int indice)
         {
-            bool trueOrFalse = false;
+            bool resultat = false;
             if (_blocks == listB)
             {
                 return true;
@@ -167,13 +167,13 @@ namespace Tetris_n_Slash
 
                     if (getChainBlocks(listB[indice], listB, indice))
                     {
-                        trueOrFalse = true;
+                        resultat = true;
                     }                    
                 }
                 
                 
             }
-            return trueOrFalse;
+            return resultat;
         }
 
         

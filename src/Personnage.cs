@@ -265,7 +265,7 @@ namespace Tetris_n_Slash
 
             // Retourne true si y'a un choc, sinon false
             bool resultat = false;
-            bool resultat2 = false;
+            bool heroEnDessous = false;
             bool first = true;
 
             #region Mur
@@ -325,7 +325,7 @@ namespace Tetris_n_Slash
                         )
                         {
                             resultat = true;
-                            resultat2 = true;
+                            heroEnDessous = true;
                             hitBoxHero.Y = hitBoxBloc.Y + hitBoxBloc.Height; // Je met le Héro en dessous de la brique
                             
                             if (hitBoxHero.Y + hitBoxHero.Height > Grille.NbLignes * Grille.Nbpx || Grille.Instance.Tableau[col, etage + 1] != null)
@@ -349,7 +349,7 @@ namespace Tetris_n_Slash
                                 && hitBoxHero.Y + hitBoxHero.Height - hitBoxBloc.Y > 0 && hitBoxHero.Y + hitBoxHero.Height - hitBoxBloc.Y < 5
                                 && hitBoxHero.Y - hitBoxHero.Height < hitBoxBloc.Y)
                             {
-                                if (resultat2)
+                                if (heroEnDessous)
                                 {
                                     hitBoxHero.Y = 0;
                                     // Le HERO A TAPE UN BLOC EN TEST
